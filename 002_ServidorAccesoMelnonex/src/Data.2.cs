@@ -64,6 +64,19 @@ namespace ServidorAccesoMelnonex
     }
 
     /// <summary>
+    /// One terminal row of Terminales, as the monitor connects to it.
+    /// </summary>
+    public struct Station
+    {
+        public int Estacion;
+        public string Serial;
+        public string IP;
+        public int Port;
+        public string UserName;
+        public string Password;
+    }
+
+    /// <summary>
     /// One queued job for a single terminal, holding its address and credentials. isFace and isFP
     /// choose whether photos and fingerprints are replaced along with the user record.
     /// </summary>
