@@ -7,6 +7,7 @@ using FirebirdSql.Data.FirebirdClient;
 using IniParser;
 using IniParser.Model;
 using System.Text;
+using ServidorAccesoMelnonex;
 
 namespace MonitorAccesoMelnonex
 {

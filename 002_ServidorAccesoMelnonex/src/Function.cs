@@ -231,7 +231,7 @@ namespace ServidorAccesoMelnonex
         /// </summary>
         public static bool SaveReadData(string pchFileName)
         {
-            NETClient.SaveRealData(loginID_, pchFileName);
+            NETClient.SaveRealData(realPlayID_, pchFileName);
 
             return true;
         }
@@ -316,7 +316,7 @@ namespace ServidorAccesoMelnonex
             return true;
         }
 
-        public static void SavePictureToFile(byte[] picBuffer)
+        public static string SavePictureToFile(byte[] picBuffer)
         {
             string fileFolder = AppDomain.CurrentDomain.BaseDirectory + "Save\\";
 
@@ -335,6 +335,9 @@ namespace ServidorAccesoMelnonex
                 fs.Flush();
                 fs.Dispose();
             }
+            // The path written, with this system's separator, so that readers outside System.IO
+            // (Image.FromFile) find it too.
+            return (fileFolder + "\\" + fileName).Replace('\\', Path.DirectorySeparatorChar);
         }
 
         /// <summary>
