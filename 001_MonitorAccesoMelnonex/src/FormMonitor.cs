@@ -110,7 +110,7 @@ namespace MonitorAccesoMelnonex
             BeginInvoke(new Action(() => lstEventos.Items.Add(linea)));
         }
 
-        void Grabar(object sender, EventArgs e)
+        internal void Grabar(object sender, EventArgs e)
         {
             Directory.CreateDirectory("Save");
             Function.SaveReadData("Save/" + estacion.Estacion + "_" + DateTime.Now.ToString("yyyyMMdd_HHmmss") + ".dav");

@@ -57,8 +57,9 @@ namespace NetSDKCS
         [XmlAttribute] public int Authority;
         [XmlAttribute] public string Department = "";
         [XmlAttribute] public int DoorNum;
-        [XmlAttribute] public int[] TimeSections = new int[0];
-        [XmlAttribute] public int[] SpecialDaysSchedules = new int[0];
+        // Lists are left out (null) when empty: an empty list attribute can't be read back.
+        [XmlAttribute] public int[] TimeSections;
+        [XmlAttribute] public int[] SpecialDaysSchedules;
         [XmlAttribute] public int UserTimeSectionsNum;
         [XmlAttribute] public int AuthOverdueTime;
         [XmlAttribute] public int HolidayGroupIndex;
@@ -74,9 +75,8 @@ namespace NetSDKCS
 
         internal NET_ACCESS_USER_INFO ToInfo()
         {
-            // A list left out of the file reads as null.
-            TimeSections = TimeSections ?? new int[0];
-            SpecialDaysSchedules = SpecialDaysSchedules ?? new int[0];
+            int[] timeSections = TimeSections ?? new int[0];
+            int[] specialDaysSchedules = SpecialDaysSchedules ?? new int[0];
             NET_ACCESS_USER_INFO info = new NET_ACCESS_USER_INFO
             {
                 szUserID = UserID,
@@ -88,9 +88,9 @@ namespace NetSDKCS
                 emAuthority = (EM_ATTENDANCE_AUTHORITY)Authority,
                 szDepartment = Department,
                 nDoorNum = DoorNum,
-                nTimeSectionNum = TimeSections.Length,
+                nTimeSectionNum = timeSections.Length,
                 nTimeSectionNo = new int[32],
-                nSpecialDaysScheduleNum = SpecialDaysSchedules.Length,
+                nSpecialDaysScheduleNum = specialDaysSchedules.Length,
                 nSpecialDaysSchedule = new int[128],
                 nUserTimeSectionsNum = UserTimeSectionsNum,
                 nAuthOverdueTime = AuthOverdueTime,
@@ -102,8 +102,8 @@ namespace NetSDKCS
                 stuStartTimeInPeriodOfValidity = NET_TIME.FromDateTime(ValidityStart),
                 stuUpdateTime = NET_TIME.FromDateTime(Updated)
             };
-            Array.Copy(TimeSections, info.nTimeSectionNo, Math.Min(32, TimeSections.Length));
-            Array.Copy(SpecialDaysSchedules, info.nSpecialDaysSchedule, Math.Min(128, SpecialDaysSchedules.Length));
+            Array.Copy(timeSections, info.nTimeSectionNo, Math.Min(32, timeSections.Length));
+            Array.Copy(specialDaysSchedules, info.nSpecialDaysSchedule, Math.Min(128, specialDaysSchedules.Length));
             return info;
         }
 
@@ -119,8 +119,8 @@ namespace NetSDKCS
             Authority = (int)info.emAuthority;
             Department = info.szDepartment ?? "";
             DoorNum = info.nDoorNum;
-            TimeSections = (info.nTimeSectionNo ?? new int[0]).Take(info.nTimeSectionNum).ToArray();
-            SpecialDaysSchedules = (info.nSpecialDaysSchedule ?? new int[0]).Take(info.nSpecialDaysScheduleNum).ToArray();
+            TimeSections = First(info.nTimeSectionNo, info.nTimeSectionNum);
+            SpecialDaysSchedules = First(info.nSpecialDaysSchedule, info.nSpecialDaysScheduleNum);
             UserTimeSectionsNum = info.nUserTimeSectionsNum;
             AuthOverdueTime = info.nAuthOverdueTime;
             HolidayGroupIndex = info.nHolidayGroupIndex;
@@ -130,6 +130,11 @@ namespace NetSDKCS
             ValidEnd = info.stuValidEndTime.ToDateTime();
             ValidityStart = info.stuStartTimeInPeriodOfValidity.ToDateTime();
             Updated = info.stuUpdateTime.ToDateTime();
+        }
+
+        static int[] First(int[] values, int count)
+        {
+            return values == null || count <= 0 ? null : values.Take(count).ToArray();
         }
     }
 
