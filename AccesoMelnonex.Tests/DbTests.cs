@@ -7,42 +7,39 @@ using Xunit;
 
 namespace AccesoMelnonex.Tests
 {
-    /// <summary>Db.StringConnection over the AccesoDH.ini beside the tests; each test puts the ini back.</summary>
+    /// <summary>Db.StringConnection over the ini that Db reads; each test puts the shipped ini back.</summary>
     public class DbTests : IDisposable
     {
-        readonly string ini = AppContext.BaseDirectory + "AccesoDH.ini";
-        readonly string saved;
-
         public DbTests()
         {
-            saved = File.ReadAllText(ini);
+            Ini.PutBack();
         }
 
         public void Dispose()
         {
-            File.WriteAllText(ini, saved);
+            Ini.PutBack();
         }
 
         [Fact]
         public void MissingIniGivesEmptyAndIsCreatedEmpty()
         {
-            File.Delete(ini);
+            File.Delete(Ini.Path);
             Assert.Equal("", Db.StringConnection());
-            Assert.True(File.Exists(ini));
-            Assert.Equal(0, new FileInfo(ini).Length);
+            Assert.True(File.Exists(Ini.Path));
+            Assert.Equal(0, new FileInfo(Ini.Path).Length);
         }
 
         [Fact]
         public void BlankKeyGivesEmpty()
         {
-            File.WriteAllText(ini, saved.Replace("Port=3050", "Port=  "));
+            File.WriteAllText(Ini.Path, Ini.Shipped.Replace("Port=3050", "Port=  "));
             Assert.Equal("", Db.StringConnection());
         }
 
         [Fact]
         public void AllKeysGiveTheConnectionString()
         {
-            File.WriteAllText(ini, "[FirebirdMelnonex]\nServer=db1\nPort=3051\nUserName=u\nPassword=p\nDataBase=/d/a.fdb\n");
+            File.WriteAllText(Ini.Path, "[FirebirdMelnonex]\nServer=db1\nPort=3051\nUserName=u\nPassword=p\nDataBase=/d/a.fdb\n");
             Assert.Equal("DataSource=db1;Port=3051;User=u;Password=p;Database=/d/a.fdb", Db.StringConnection());
         }
     }
