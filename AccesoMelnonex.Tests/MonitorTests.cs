@@ -48,7 +48,7 @@ namespace AccesoMelnonex.Tests
             }
             form.Close();
 
-            Assert.Equal(new object[] { "14/12/2026 09:30:00 | 7 | Ana Lopez" }, form.lstEventos.Items.Cast<object>());
+            Assert.Equal(new object[] { new DateTime(2026, 12, 14, 9, 30, 0).ToString("dd/MM/yyyy HH:mm:ss") + " | 7 | Ana Lopez" }, form.lstEventos.Items.Cast<object>());
             Assert.Equal(new object[] { 7, new DateTime(2026, 12, 14, 9, 30, 0), "127.0.0.1", Serial }, Rows("select UserID, AttDate, IP, Serial from Records").Single());
             object[] foto = Rows("select ID, Serial, Foto from Fotos").Single();
             Assert.Equal(new object[] { 7, Serial }, foto.Take(2));
