@@ -49,7 +49,7 @@ namespace MonitorAccesoMelnonex
             try
             {
 
-                FbConnection conexionSql = new FbConnection(sqlConnectionString);
+                using FbConnection conexionSql = new FbConnection(sqlConnectionString);
                 FbCommand comandoSql = new FbCommand(sql, conexionSql);
 
                 conexionSql.Open();
@@ -91,6 +91,7 @@ namespace MonitorAccesoMelnonex
                 // On failure the default task still goes back to the caller, and its TaskId of 0
                 // marks that nothing was found.
                 Log.AddLog("GetNewTask:\t" + Ex.Message);
+                t.TaskId = 0;
             }
 
             return t;
@@ -148,7 +149,7 @@ namespace MonitorAccesoMelnonex
             try
             {
 
-                FbConnection conexionSql = new FbConnection(sqlConnectionString);
+                using FbConnection conexionSql = new FbConnection(sqlConnectionString);
                 FbCommand comandoSql = new FbCommand(sql, conexionSql);
                 comandoSql.Parameters.AddWithValue("@Serial", serial);
 
@@ -199,7 +200,7 @@ namespace MonitorAccesoMelnonex
             try
             {
 
-                FbConnection conexionSql = new FbConnection(sqlConnectionString);
+                using FbConnection conexionSql = new FbConnection(sqlConnectionString);
                 FbCommand comandoSql = new FbCommand(sql, conexionSql);
                 comandoSql.Parameters.AddWithValue("@Estacion", estacion);
 
@@ -590,7 +591,7 @@ namespace MonitorAccesoMelnonex
                 {
                     // The image is re-encoded in its own format (RawFormat) before it is stored,
                     // rather than the file bytes being copied as they are.
-                    Image ima = Image.FromFile("tmp/" + u.FileFace);
+                    using (Image ima = Image.FromFile("tmp/" + u.FileFace))
                     using (MemoryStream ms = new MemoryStream())
                     {
                         ima.Save(ms, ima.RawFormat);
@@ -674,7 +675,7 @@ namespace MonitorAccesoMelnonex
                 comandoSql.Parameters.AddWithValue("@UpdateTime", u.UpdateTime);
                 if (exists_file)
                 {
-                    Image ima = Image.FromFile("tmp/" + u.FileFace);
+                    using (Image ima = Image.FromFile("tmp/" + u.FileFace))
                     using (MemoryStream ms = new MemoryStream())
                     {
                         ima.Save(ms, ima.RawFormat);
@@ -832,6 +833,12 @@ namespace MonitorAccesoMelnonex
                     {
                         while (datosSql.Read())
                         {
+                            // An ID of the task with no UsuariosTerminal row (the left outer join
+                            // gives NULL columns) has no user to read and is passed over.
+                            if (datosSql.IsDBNull(datosSql.GetOrdinal("UltimaActualizacion")))
+                            {
+                                continue;
+                            }
                             // The user is added to the list before its photo is written, so a
                             // failure to save the photo does not remove the user.
                             l.Add(new User
@@ -867,11 +874,12 @@ namespace MonitorAccesoMelnonex
                                 if (_bytes != null)
                                 {
                                     using (MemoryStream ms = new MemoryStream(_bytes))
+                                    using (Image foto = Image.FromStream(ms))
                                     {
                                         // Saving with only a path and no format argument lets
                                         // System.Drawing pick the encoder, and an existing file
                                         // with the same name is overwritten.
-                                        Image.FromStream(ms).Save(temporal);
+                                        foto.Save(temporal);
                                     }
                                 }
                             } catch (Exception Ex)
@@ -907,7 +915,7 @@ namespace MonitorAccesoMelnonex
             try
             {
 
-                FbConnection conexionSql = new FbConnection(sqlConnectionString);
+                using FbConnection conexionSql = new FbConnection(sqlConnectionString);
                 FbCommand comandoSql = new FbCommand(sql, conexionSql);
                 comandoSql.Parameters.AddWithValue("@UserID", UserID);
 
@@ -988,7 +996,7 @@ namespace MonitorAccesoMelnonex
                 comandoSql.Parameters.AddWithValue("@Serial", Serial);
                 // The file is decoded and then re-encoded in its own format, so a file that is not
                 // a readable image throws and the method returns false.
-                Image ima = Image.FromFile(file);
+                using (Image ima = Image.FromFile(file))
                 using (MemoryStream ms = new MemoryStream())
                 {
                     ima.Save(ms, ima.RawFormat);
