@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
 using FirebirdSql.Data.FirebirdClient;
 using NetSDKCS;
 using ServidorAccesoMelnonex;
@@ -79,10 +80,16 @@ namespace AccesoMelnonex.Tests
                 taskId, Serial, password, type, idIni, idEnd, new DateTime(2026, 12, 1), new DateTime(2026, 12, 31, 23, 59, 59));
         }
 
-        /// <summary>Runs one pass of the server's loop and answers the task's Status, Result and ResultMessage.</summary>
+        /// <summary>
+        /// Runs one pass of the server's loop and answers the task's Status, Result and ResultMessage;
+        /// a pass that hasn't ended within 30 seconds fails.
+        /// </summary>
         protected static object[] Run(int taskId)
         {
-            Assert.True(Program.RunNextTask());
+            bool ran = false;
+            Thread pass = new Thread(() => ran = Program.RunNextTask()) { IsBackground = true };
+            pass.Start();
+            Assert.True(pass.Join(TimeSpan.FromSeconds(30)) && ran);
             return Rows("select Status, Result, ResultMessage from Tasks where TaskId = @p0", taskId)[0];
         }
 

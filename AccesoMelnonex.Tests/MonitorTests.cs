@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using MonitorAccesoMelnonex;
 using NetSDKCS;
+using ServidorAccesoMelnonex;
 using Xunit;
 
 namespace AccesoMelnonex.Tests
@@ -47,6 +48,8 @@ namespace AccesoMelnonex.Tests
                 Thread.Sleep(50);
             }
             form.Close();
+            // Closed, there is no live view left to record.
+            Assert.False(Function.SaveReadData("Save/cerrado.dav"));
 
             Assert.Equal(new object[] { new DateTime(2026, 12, 14, 9, 30, 0).ToString("dd/MM/yyyy HH:mm:ss") + " | 7 | Ana Lopez" }, form.lstEventos.Items.Cast<object>());
             Assert.Equal(new object[] { 7, new DateTime(2026, 12, 14, 9, 30, 0), "127.0.0.1", Serial }, Rows("select UserID, AttDate, IP, Serial from Records").Single());

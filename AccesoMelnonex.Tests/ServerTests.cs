@@ -110,6 +110,8 @@ namespace AccesoMelnonex.Tests
             }));
             File.Delete("tmp/7.jpg");
             File.Delete("tmp/7_0.dat");
+            // 6 has no user row: it is passed over and 7 still goes.
+            Execute("insert into UserTasks (TaskID, ID) values (5, 6)");
             Execute("insert into UserTasks (TaskID, ID) values (5, 7)");
 
             AddTask(5, 5);

@@ -96,7 +96,7 @@ namespace ServidorAccesoMelnonex
             String ConnectionString = Db.StringConnection();
             try
             {
-                FbConnection myconnection = new FbConnection(ConnectionString);
+                using FbConnection myconnection = new FbConnection(ConnectionString);
                 FbCommand mycommand = new FbCommand(sql, myconnection);
 
                 myconnection.Open();
@@ -129,6 +129,7 @@ namespace ServidorAccesoMelnonex
             catch (Exception e)
             {
                 Log.AddLog("GetNewTask:\t" + e.Message);
+                t.TaskId = 0;
                 return t;
             }
             return t;
@@ -180,7 +181,7 @@ namespace ServidorAccesoMelnonex
             String ConnectionString = Db.StringConnection();
             try
             {
-                FbConnection myconnection = new FbConnection(ConnectionString);
+                using FbConnection myconnection = new FbConnection(ConnectionString);
                 FbCommand mycommand = new FbCommand(sql, myconnection);
                 mycommand.Parameters.AddWithValue("@Serial", serial);
                 myconnection.Open();
@@ -600,7 +601,7 @@ namespace ServidorAccesoMelnonex
                 {
                     // The image is re-saved in its own format into memory; the same bytes go to
                     // both Foto1 and Face.
-                    Image historicImage = Image.FromFile("tmp/" + u.FileFace);
+                    using (Image historicImage = Image.FromFile("tmp/" + u.FileFace))
                     using (var ms = new MemoryStream())
                     {
                         historicImage.Save(ms, historicImage.RawFormat);
@@ -716,7 +717,7 @@ namespace ServidorAccesoMelnonex
                 }
                 if (HayFace)
                 {
-                    Image historicImage = Image.FromFile("tmp/" + u.FileFace);
+                    using (Image historicImage = Image.FromFile("tmp/" + u.FileFace))
                     using (var ms = new MemoryStream())
                     {
                         historicImage.Save(ms, historicImage.RawFormat);
@@ -853,8 +854,7 @@ namespace ServidorAccesoMelnonex
             List<User> usuarios_list = new List<User>();
 
             // Left outer join from UserTasks: every ID listed for the task yields a row even with
-            // no UsuariosTerminal match, but then the typed getters below read NULL columns and
-            // throw, ending the whole read; users already added stay in the returned list.
+            // no UsuariosTerminal match; such a row has no user to read and is passed over.
             String sql = "Select * From UserTasks UTK Left Outer Join UsuariosTerminal UT ON (UTK.ID = UT.ID) Where UTK.TaskID= @TaskID Order By UTK.ID;";
 
             String ConnectionString = Db.StringConnection();
@@ -870,6 +870,10 @@ namespace ServidorAccesoMelnonex
                     {
                         while (dr.Read())
                         {
+                            if (dr.IsDBNull(dr.GetOrdinal("UltimaActualizacion")))
+                            {
+                                continue;
+                            }
                             usuarios_list.Add(
                             new User
                             {
@@ -916,8 +920,8 @@ namespace ServidorAccesoMelnonex
                                 if (Parametro != null)
                                 {
                                     using (MemoryStream stream = new MemoryStream(Parametro))
+                                    using (Image returnImage = Image.FromStream(stream))
                                     {
-                                        Image returnImage = Image.FromStream(stream);
                                         returnImage.Save(archivo_photo);
                                     }
                                 }

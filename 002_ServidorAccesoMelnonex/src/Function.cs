@@ -121,10 +121,11 @@ namespace ServidorAccesoMelnonex
                     dwSize = (uint)Marshal.SizeOf(typeof(NET_LOG_SET_PRINT_INFO))
                 });
                 // isInit_ is reused for the LogOpen result, so a log failure also leaves the SDK
-                // marked as not initialised.
+                // marked as not initialised, and it is cleaned up to match.
                 if (!isInit_)
                 {
                     MessageBox.Show(NETClient.GetLastError());
+                    NETClient.Cleanup();
                     return false;
                 }
 
@@ -142,6 +143,8 @@ namespace ServidorAccesoMelnonex
             {
                 NETClient.Cleanup();
                 MessageBox.Show(ex.Message);
+                isInit_ = false;
+                return false;
             }
 
             return true;
@@ -211,6 +214,7 @@ namespace ServidorAccesoMelnonex
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
+                return false;
             }
 
             return true;
@@ -231,9 +235,7 @@ namespace ServidorAccesoMelnonex
         /// </summary>
         public static bool SaveReadData(string pchFileName)
         {
-            NETClient.SaveRealData(realPlayID_, pchFileName);
-
-            return true;
+            return NETClient.SaveRealData(realPlayID_, pchFileName);
         }
 
 
@@ -248,12 +250,15 @@ namespace ServidorAccesoMelnonex
                 IntPtr ptrMode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(Int32)));
                 Marshal.StructureToPtr(nMode, ptrMode, true);
                 NETClient.SetDeviceMode(loginID_, EM_USEDEV_MODE.RECORD_STREAM_TYPE, ptrMode);
+                Marshal.FreeHGlobal(ptrMode);
 
                 //录像回放界面需要先停止预览
-                if (playBackID_ != IntPtr.Zero)//回放句柄不为空即表示录像回放的状态
+                // The playback takes the live view's window, so a running live view is stopped
+                // first. A second call, while the playback runs, stops the playback.
+                if (realPlayID_ != IntPtr.Zero)
                 {
-                    MessageBox.Show("Please Stop live preview");
-                    return false;
+                    NETClient.StopRealPlay(realPlayID_);
+                    realPlayID_ = IntPtr.Zero;
                 }
 
                 //开启按时间回放录像（边下边播）
@@ -313,6 +318,7 @@ namespace ServidorAccesoMelnonex
                 return false;
             }
 
+            loginID_ = IntPtr.Zero;
             return true;
         }
 
@@ -326,10 +332,11 @@ namespace ServidorAccesoMelnonex
             }
 
             // The name carries only the time of day down to ten-thousandths of a second, e.g.
-            // 14-03-27-1234.jpg. Two pictures saved within the same tick share one file name.
+            // 14-03-27-1234.jpg. Two pictures saved within the same tick share one file name, and
+            // an older file under the name is replaced whole.
             string fileName = DateTime.Now.ToString("HH-mm-ss-ffff") + ".jpg";
 
-            using (FileStream fs = new FileStream(fileFolder + "\\" + fileName, FileMode.OpenOrCreate))
+            using (FileStream fs = new FileStream(fileFolder + "\\" + fileName, FileMode.Create))
             {
                 fs.Write(picBuffer, 0, picBuffer.Length);
                 fs.Flush();

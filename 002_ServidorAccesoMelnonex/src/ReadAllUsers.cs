@@ -108,9 +108,9 @@ namespace ServidorAccesoMelnonex
             while (true)
             {
                 stuDoFindIn.nStartNo = index;
-                // The loop ends only when DoFindUserInfo returns false; a call that returns true
-                // with zero results asks again from the same nStartNo.
-                if (!NETClient.DoFindUserInfo(m_FindUserID, ref stuDoFindIn, ref stuDoFindOut, 100000))
+                // The loop ends when DoFindUserInfo returns false or, at the end of the list,
+                // returns no user.
+                if (!NETClient.DoFindUserInfo(m_FindUserID, ref stuDoFindIn, ref stuDoFindOut, 100000) || stuDoFindOut.nRetNum <= 0)
                 {
                     break;
                 }
@@ -136,6 +136,7 @@ namespace ServidorAccesoMelnonex
             // StopFindUserInfo runs only after a successful start; the early return above leaves
             // nothing to close.
             NETClient.StopFindUserInfo(m_FindUserID);
+            Marshal.FreeHGlobal(stuInfoPtr);
         }
         /// <summary>
         /// Returns how many device users were processed, including any skipped for a non-numeric or
@@ -147,8 +148,8 @@ namespace ServidorAccesoMelnonex
             foreach (NET_ACCESS_USER_INFO userInfo in userInfoList)
             {
                 cantidad++;
-                // Files are saved under the raw device ID before it is parsed, so the file name
-                // follows szUserID while the database names below follow the parsed number.
+                // Files are saved under the raw device ID before it is parsed, and the database
+                // names below follow that same ID, so "007" names 007.jpg.
                 if (task.isFace)
                 {
                     SaveFace(userInfo.szUserID);
@@ -185,10 +186,10 @@ namespace ServidorAccesoMelnonex
                         AuthOverdueTime = (int)userInfo.nAuthOverdueTime,
                         HolidayGroupIndex = userInfo.nHolidayGroupIndex,
                         UpdateTime = userInfo.stuUpdateTime.ToDateTime().ToLocalTime(),
-                        FP0 = userId.ToString() + "_0.dat",
-                        FP1 = userId.ToString() + "_1.dat",
-                        FP2 = userId.ToString() + "_2.dat",
-                        FileFace = userId.ToString() + ".jpg"
+                        FP0 = userInfo.szUserID + "_0.dat",
+                        FP1 = userInfo.szUserID + "_1.dat",
+                        FP2 = userInfo.szUserID + "_2.dat",
+                        FileFace = userInfo.szUserID + ".jpg"
                     };
                     if (Data.ExistsUser(User.UserID))
                     {
@@ -248,6 +249,7 @@ namespace ServidorAccesoMelnonex
                 faceInfo.pFacePhoto[i] = ptr;
             }
             Marshal.StructureToPtr(faceInfo, pstOut.pFaceInfo, true);
+            IntPtr[] photoBuffers = faceInfo.pFacePhoto;
             NET_EM_FAILCODE failCode = new NET_EM_FAILCODE();
             Marshal.StructureToPtr(failCode, pstOut.pFailCode, true);
 
@@ -260,53 +262,68 @@ namespace ServidorAccesoMelnonex
             // so the device writes into the blocks allocated above.
             Marshal.StructureToPtr(pstOut, pstOutptr, true);
             bool bRet = NETClient.OperateAccessFaceService(m_LoginID, EM_NET_ACCESS_CTL_FACE_SERVICE.GET, pstInptr, pstOutptr, 5000);
-            NET_OUT_ACCESS_FACE_SERVICE_GET stuOut = (NET_OUT_ACCESS_FACE_SERVICE_GET)Marshal.PtrToStructure(pstOutptr, typeof(NET_OUT_ACCESS_FACE_SERVICE_GET));
+            try
+            {
+                NET_OUT_ACCESS_FACE_SERVICE_GET stuOut = (NET_OUT_ACCESS_FACE_SERVICE_GET)Marshal.PtrToStructure(pstOutptr, typeof(NET_OUT_ACCESS_FACE_SERVICE_GET));
 
-            string imageFilePath = "tmp/" + szUserID + ".jpg";
-            if (!bRet)
-            {
-                failCode = (NET_EM_FAILCODE)Marshal.PtrToStructure(stuOut.pFailCode, typeof(NET_EM_FAILCODE));
-                // A false return with NOERROR means the fault lies in the call, not with the user,
-                // so the SDK's last error is logged instead.
-                if (failCode.emCode == EM_FAILCODE.NOERROR)
+                string imageFilePath = "tmp/" + szUserID + ".jpg";
+                if (!bRet)
                 {
-                    Log.AddLog("No se pudo recuperar el Rostro de la terminal:" + NETClient.GetLastError());
-                    return;
-                }
-                else if (failCode.emCode != EM_FAILCODE.UNKNOWN)
-                {
-                    Log.AddLog("No se pudo recuperar el Rostro de la terminal:" + GetFailCodeMsg(failCode.emCode));
-                    return;
-                }
-            }
-            else
-            {
-                faceInfo = (NET_ACCESS_FACE_INFO)Marshal.PtrToStructure(stuOut.pFaceInfo, typeof(NET_ACCESS_FACE_INFO));
-                if (faceInfo.nFacePhoto > 0)
-                {
-                    // The ID comes from the device and becomes part of a path; an ID holding "..\"
-                    // or a rooted path would otherwise let a file be written outside tmp.
-                    if (!IsInsideFolder(imageFilePath, "tmp"))
+                    failCode = (NET_EM_FAILCODE)Marshal.PtrToStructure(stuOut.pFailCode, typeof(NET_EM_FAILCODE));
+                    // A false return with NOERROR means the fault lies in the call, not with the user,
+                    // so the SDK's last error is logged instead.
+                    if (failCode.emCode == EM_FAILCODE.NOERROR)
                     {
-                        Log.AddLog("Ruta de archivo no válida para el usuario: " + szUserID);
+                        Log.AddLog("No se pudo recuperar el Rostro de la terminal:" + NETClient.GetLastError());
                         return;
                     }
-                    byte[] facePhotoBytes = new byte[faceInfo.nOutFacePhotoLen[0]]; // If here is the number of bytes stored in the photo obtained inside stuOut, 
-                                                                                    //if you directly copy 102400 bytes, it will appear the part of garbage data
-
-                    Marshal.Copy(faceInfo.pFacePhoto[0], facePhotoBytes, 0, faceInfo.nOutFacePhotoLen[0]);
-                    using (var ms = new MemoryStream(facePhotoBytes))
+                    else if (failCode.emCode != EM_FAILCODE.UNKNOWN)
                     {
-                        Image image = Image.FromStream(ms);
-                        // Image.Save does not reliably overwrite, so the old file is removed
-                        // first.
-                        if (File.Exists(imageFilePath))
-                        {
-                            File.Delete(imageFilePath);
-                        }
-                        image.Save(imageFilePath);
+                        Log.AddLog("No se pudo recuperar el Rostro de la terminal:" + GetFailCodeMsg(failCode.emCode));
+                        return;
                     }
                 }
+                else
+                {
+                    faceInfo = (NET_ACCESS_FACE_INFO)Marshal.PtrToStructure(stuOut.pFaceInfo, typeof(NET_ACCESS_FACE_INFO));
+                    if (faceInfo.nFacePhoto > 0)
+                    {
+                        // The ID comes from the device and becomes part of a path; an ID holding "..\"
+                        // or a rooted path would otherwise let a file be written outside tmp.
+                        if (!IsInsideFolder(imageFilePath, "tmp"))
+                        {
+                            Log.AddLog("Ruta de archivo no válida para el usuario: " + szUserID);
+                            return;
+                        }
+                        byte[] facePhotoBytes = new byte[faceInfo.nOutFacePhotoLen[0]]; // If here is the number of bytes stored in the photo obtained inside stuOut, 
+                                                                                        //if you directly copy 102400 bytes, it will appear the part of garbage data
+
+                        Marshal.Copy(faceInfo.pFacePhoto[0], facePhotoBytes, 0, faceInfo.nOutFacePhotoLen[0]);
+                        using (var ms = new MemoryStream(facePhotoBytes))
+                        using (Image image = Image.FromStream(ms))
+                        {
+                            // Image.Save does not reliably overwrite, so the old file is removed
+                            // first.
+                            if (File.Exists(imageFilePath))
+                            {
+                                File.Delete(imageFilePath);
+                            }
+                            image.Save(imageFilePath);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                // Every block handed to the device above is released on each way out.
+                foreach (IntPtr buffer in photoBuffers)
+                {
+                    Marshal.FreeHGlobal(buffer);
+                }
+                Marshal.FreeHGlobal(pstOut.pFaceInfo);
+                Marshal.FreeHGlobal(pstOut.pFailCode);
+                Marshal.FreeHGlobal(pstInptr);
+                Marshal.FreeHGlobal(pstOutptr);
             }
 
             return;

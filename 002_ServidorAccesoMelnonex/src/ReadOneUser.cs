@@ -108,14 +108,14 @@ namespace ServidorAccesoMelnonex
 
             findOutput.pstuInfo = IntPtrUserInfos;
             int nRetNum = 0;
-            // The only exit is DoFindUserInfo returning false, which is how the end of the search
-            // is detected.
+            // The loop ends when DoFindUserInfo returns false or, at the end of the search, returns
+            // no user.
             while (true)
             {  // 从0开始，每次查询Count条记录 / From 0, every time query Count lines record
                 // The start index advances by the number of rows actually returned. For example,
                 // pages of 10, 10 and 3 give start numbers 0, 10 and 20.
                 findInput.nStartNo = nRetNum;
-                if (!NETClient.DoFindUserInfo(m_FindUserID, ref findInput, ref findOutput, 100000))
+                if (!NETClient.DoFindUserInfo(m_FindUserID, ref findInput, ref findOutput, 100000) || findOutput.nRetNum <= 0)
                 {
                     break;
                 }
@@ -135,6 +135,7 @@ namespace ServidorAccesoMelnonex
             }
 
             NETClient.StopFindUserInfo(m_FindUserID);
+            Marshal.FreeHGlobal(IntPtrUserInfos);
         }
 
         /// <summary>
@@ -160,9 +161,9 @@ namespace ServidorAccesoMelnonex
                 if (UserCode > 0)
                 {
 
-                    // The file names are derived only from UserCode and match what SaveFace and
-                    // SaveFp write. For example, user 125 gives 125_0.dat, 125_1.dat, 125_2.dat
-                    // and 125.jpg. They are set whether or not those files exist.
+                    // The file names follow the terminal's ID, as SaveFace and SaveFp write them. For
+                    // example, user 125 gives 125_0.dat, 125_1.dat, 125_2.dat and 125.jpg. They are
+                    // set whether or not those files exist.
                     User u = new User()
                     {
                         UserID = UserCode,
@@ -183,10 +184,10 @@ namespace ServidorAccesoMelnonex
                         AuthOverdueTime = (int)x.nAuthOverdueTime,
                         HolidayGroupIndex = x.nHolidayGroupIndex,
                         UpdateTime = x.stuUpdateTime.ToDateTime().ToLocalTime(),
-                        FP0 = UserCode.ToString() + "_0.dat",
-                        FP1 = UserCode.ToString() + "_1.dat",
-                        FP2 = UserCode.ToString() + "_2.dat",
-                        FileFace = UserCode.ToString() + ".jpg"
+                        FP0 = x.szUserID + "_0.dat",
+                        FP1 = x.szUserID + "_1.dat",
+                        FP2 = x.szUserID + "_2.dat",
+                        FileFace = x.szUserID + ".jpg"
 
                     };
                     // Upsert keyed by UserID: an existing user row is overwritten with the
@@ -245,6 +246,7 @@ namespace ServidorAccesoMelnonex
             // The managed outInfo holds only the buffer pointers. Copying it into pFaceInfo is
             // what lets the SDK write into those buffers.
             Marshal.StructureToPtr(outInfo, outParam.pFaceInfo, true);
+            IntPtr[] photoBuffers = outInfo.pFacePhoto;
 
 
             NET_EM_FAILCODE failcode = new NET_EM_FAILCODE();
@@ -269,12 +271,10 @@ namespace ServidorAccesoMelnonex
                 if (failcode.emCode == EM_FAILCODE.NOERROR)
                 {
                     Log.AddLog("No se pudo recuperar el Rostro de la terminal:" + NETClient.GetLastError());
-                    return;
                 }
                 else if (failcode.emCode != EM_FAILCODE.UNKNOWN)
                 {
                     Log.AddLog("No se pudo recuperar el Rostro de la terminal:" + GetFailCodeMsg(failcode.emCode));
-                    return;
                 }
             }
             else
@@ -292,20 +292,32 @@ namespace ServidorAccesoMelnonex
                         // written.
                         try
                         {
-                            Image returnImg = Image.FromStream(ms);
-                            string path = "tmp/" + szUserID + ".jpg";
-                            // Any previous file for this user is removed first, so the saved photo
-                            // replaces it.
-                            if (File.Exists(path))
+                            using (Image returnImg = Image.FromStream(ms))
                             {
-                                File.Delete(path);
+                                string path = "tmp/" + szUserID + ".jpg";
+                                // Any previous file for this user is removed first, so the saved
+                                // photo replaces it.
+                                if (File.Exists(path))
+                                {
+                                    File.Delete(path);
+                                }
+                                returnImg.Save("tmp/" + szUserID + ".jpg");
                             }
-                            returnImg.Save("tmp/" + szUserID + ".jpg");
                         }
                         catch { }
                     }
                 }
             }
+
+            // Every block handed to the device above is released, whatever the answer.
+            foreach (IntPtr photoBuffer in photoBuffers)
+            {
+                Marshal.FreeHGlobal(photoBuffer);
+            }
+            Marshal.FreeHGlobal(outParam.pFaceInfo);
+            Marshal.FreeHGlobal(outParam.pFailCode);
+            Marshal.FreeHGlobal(pInparam);
+            Marshal.FreeHGlobal(pOutParam);
         }
         /// <summary>
         /// Fetches all fingerprint templates for the user and writes each one as

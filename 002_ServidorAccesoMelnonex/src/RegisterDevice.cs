@@ -66,17 +66,20 @@ namespace ServidorAccesoMelnonex
 
             ProcessResult r = new ProcessResult() { Status = 2, Result = 0, ResultMessage = "Ok" };
 
-            // This replaces any earlier text in version with the serial line alone. For example, a
-            // serial of ABC123 gives "Serial: ABC123", then a blank line, then the capacity text.
-            version = "Serial: " + task.Serial;
-            info = version.Trim() + "\r\n\r\n" + strCap.Trim();
-            if (info.Trim().Length == 0)
+            // Nothing was read when both queries failed: version holds the serial only once the
+            // version query gave it, and strCap stays empty when the capacity query fails.
+            if ((version + strCap).Trim().Length == 0)
             {
                 r.Status = 2;
                 r.Result = -1;
                 r.ResultMessage = "Error al obtener la información de la Terminal";
                 return r;
             }
+
+            // This replaces any earlier text in version with the serial line alone. For example, a
+            // serial of ABC123 gives "Serial: ABC123", then a blank line, then the capacity text.
+            version = "Serial: " + task.Serial;
+            info = version.Trim() + "\r\n\r\n" + strCap.Trim();
 
             if (!Register())
             {
@@ -123,6 +126,7 @@ namespace ServidorAccesoMelnonex
             // The serial number read here becomes the key that Register uses to decide between
             // updating an existing terminal record and inserting a new one.
             task.Serial = info.szDevSerialNo;
+            version = task.Serial;
             // Each element gets its own dwSize before it is boxed into objAddr. Boxing copies the
             // struct, so a size set after the copy would never reach the native call.
             NET_DEV_NETINTERFACE_INFO[] inBufAddrInfo = new NET_DEV_NETINTERFACE_INFO[MaxNetInterfaces];
@@ -202,7 +206,7 @@ namespace ServidorAccesoMelnonex
                 if (outAccessCaps.stuACCaps.nCustomPasswordEncryption == 0)
                     strCap += "\r\nPasswordEncryptionType";
                 else
-                    strCap += "\r\nPasswordEncryptionType";
+                    strCap += "\r\nPasswordEncryptionType:" + outAccessCaps.stuACCaps.nCustomPasswordEncryption;
                 // Only the values 0, 1 and 2 are mapped. Any other value adds no fingerprint line
                 // at all.
                 if (outAccessCaps.stuACCaps.nSupportFingerPrint == 0)

@@ -157,7 +157,7 @@ namespace ServidorAccesoMelnonex
                     // The picture is decoded only as a check, so a file that is not a readable
                     // image is logged and skipped before anything is sent to the terminal. The
                     // decoded image itself is never used.
-                    Image way = Image.FromStream(ms);
+                    Image.FromStream(ms).Dispose();
                 }
             }
             catch(Exception err)
@@ -235,9 +235,14 @@ namespace ServidorAccesoMelnonex
                 {
                     Log.AddLog("GetFace|" + GetFailCodeMsg(faileailcode.emCode));
                 }
-                return;
             }
 
+            // Every block handed to the device above is released, whatever the answer.
+            Marshal.FreeHGlobal(stuOpInsertFaceInfo.pFacePhoto[0]);
+            Marshal.FreeHGlobal(stuInsert.pFaceInfo);
+            Marshal.FreeHGlobal(stuHongInsertOut.pFailCode);
+            Marshal.FreeHGlobal(stuHongInsertPtr);
+            Marshal.FreeHGlobal(stuHongInsertOutPtr);
         }
 
 
@@ -443,8 +448,11 @@ namespace ServidorAccesoMelnonex
                 {
                     Log.AddLog("DeleteFace|" + GetFailCodeMsg(faileailcode.emCode));
                 }
-                return;
             }
+
+            Marshal.FreeHGlobal(stuRemoveOout.pFailCode);
+            Marshal.FreeHGlobal(stuRemovePtr);
+            Marshal.FreeHGlobal(stuRemoveOutPtr);
         }
 
         /// <summary>
@@ -467,9 +475,18 @@ namespace ServidorAccesoMelnonex
             using (StreamReader sr = new StreamReader(fpPath, System.Text.Encoding.ASCII))
             {
                 base64String = sr.ReadToEnd();
-                // A file that is not valid Base64 throws out of here, and that exception is not
-                // caught within this method.
-                byte[] byteArray = System.Convert.FromBase64String(base64String);
+                // A file that is not valid Base64 is logged and that finger skipped, so the
+                // other fingers and users still go.
+                byte[] byteArray;
+                try
+                {
+                    byteArray = System.Convert.FromBase64String(base64String);
+                }
+                catch (FormatException err)
+                {
+                    Log.AddLog("AddFP|" + err.Message);
+                    return;
+                }
                 fingerprintinfo[0].nPacketLen = byteArray.Length;
                 fingerprintinfo[0].szFingerPrintInfo = Function.Allocate(byteArray.Length);
                 Marshal.Copy(byteArray, 0, fingerprintinfo[0].szFingerPrintInfo, byteArray.Length);

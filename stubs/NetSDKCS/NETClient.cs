@@ -219,7 +219,7 @@ namespace NetSDKCS
             return h;
         }
 
-        /// <summary>Writes up to nCount users from nStartNo into pstuInfo; false once none is left.</summary>
+        /// <summary>Writes up to nCount users from nStartNo into pstuInfo; past the last one it answers true with none.</summary>
         public static bool DoFindUserInfo(IntPtr lFindHandle, ref NET_IN_USERINFO_DO_FIND pstIn, ref NET_OUT_USERINFO_DO_FIND pstOut, int nWaitTime)
         {
             IntPtr login;
@@ -229,10 +229,8 @@ namespace NetSDKCS
             TerminalFile t = Open(login, out path);
             if (t == null)
                 return false;
-            int n = Math.Min(Math.Min(pstIn.nCount, pstOut.nMaxNum), t.Users.Count - pstIn.nStartNo);
-            pstOut.nRetNum = Math.Max(n, 0);
-            if (n <= 0)
-                return Fail("No more users");
+            int n = Math.Max(Math.Min(Math.Min(pstIn.nCount, pstOut.nMaxNum), t.Users.Count - pstIn.nStartNo), 0);
+            pstOut.nRetNum = n;
             int size = Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO));
             for (int i = 0; i < n; i++)
                 Marshal.StructureToPtr(t.Users[pstIn.nStartNo + i].ToInfo(), pstOut.pstuInfo + i * size, false);
