@@ -33,7 +33,7 @@ namespace ServidorAccesoMelnonex
             
             if (IntPtr.Zero == m_LoginID)
             {
-                Log.AddLog("ReadRecords/ConnectDevice:" + NETClient.GetLastError());
+                Log.AddLog("WriteUsers/ConnectDevice:" + NETClient.GetLastError());
                 Data.UpdateTask(this.task.TaskId, 2, -1, NETClient.GetLastError());
                 
                 return false;
@@ -52,10 +52,10 @@ namespace ServidorAccesoMelnonex
         public int AddUsersToDevice()
         {
             // ConnectDevice must have succeeded first, since every call below uses m_LoginID.
-            var dd = Data.GetAllUsers(task.TaskId);
+            var users = Data.GetAllUsers(task.TaskId);
 
-            var k = 0;
-            foreach (var user in dd)
+            var count = 0;
+            foreach (var user in users)
             {
                 var userUpload = new NET_ACCESS_USER_INFO();
                 try
@@ -86,7 +86,7 @@ namespace ServidorAccesoMelnonex
                     // A record that can't be mapped, for example one with a null Name or Psw,
                     // stops the whole batch. The count returned covers only the users handled
                     // before it.
-                    return k;
+                    return count;
                 }
 
                 NET_ACCESS_USER_INFO[] stuUserInfo = new NET_ACCESS_USER_INFO[] { userUpload };
@@ -112,7 +112,7 @@ namespace ServidorAccesoMelnonex
                 {
                     DeleteFace(userUpload.szUserID);
                     
-                    GetFace(userUpload.szUserID);
+                    AddFace(userUpload.szUserID);
                 }
 
                 if (task.isFP)
@@ -124,11 +124,11 @@ namespace ServidorAccesoMelnonex
                     AddFP(userUpload.szUserID, 2);
                 }
 
-                k++;
+                count++;
             }
 
             
-            return k;
+            return count;
 
         }
 
@@ -136,7 +136,7 @@ namespace ServidorAccesoMelnonex
         /// Uploads one face photo for the user from tmp/&lt;id&gt;.jpg. Failures are logged and
         /// never thrown, so the caller's loop goes on to the next user.
         /// </summary>
-        private void GetFace(string szUserID)
+        private void AddFace(string szUserID)
         {
 
             // The photo is read from the relative tmp folder, so it resolves against the process
@@ -162,7 +162,7 @@ namespace ServidorAccesoMelnonex
             }
             catch(Exception err)
             {
-                Log.AddLog("GetFace|" + err.Message);
+                Log.AddLog("AddFace|" + err.Message);
                 return;
             }
 
@@ -175,7 +175,6 @@ namespace ServidorAccesoMelnonex
             NET_IN_ACCESS_FACE_SERVICE_INSERT stuInsert = new NET_IN_ACCESS_FACE_SERVICE_INSERT();
             stuInsert.dwSize = (uint)Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_INSERT));
             stuInsert.nFaceInfoNum = 1;
-            stuInsert.pFaceInfo = IntPtr.Zero;
             stuInsert.pFaceInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_FACE_INFO)));
 
 
@@ -198,51 +197,48 @@ namespace ServidorAccesoMelnonex
             Marshal.Copy(bytes, 0, stuOpInsertFaceInfo.pFacePhoto[0], stuOpInsertFaceInfo.nInFacePhotoLen[0]);
             Marshal.StructureToPtr(stuOpInsertFaceInfo, stuInsert.pFaceInfo, true);
 
-            NET_OUT_ACCESS_FACE_SERVICE_INSERT stuHongInsertOut = new NET_OUT_ACCESS_FACE_SERVICE_INSERT();
-            stuHongInsertOut.dwSize = (uint)Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_INSERT));
-            stuHongInsertOut.nMaxRetNum = 1;
-            stuHongInsertOut.pFailCode = IntPtr.Zero;
+            NET_OUT_ACCESS_FACE_SERVICE_INSERT stuInsertOut = new NET_OUT_ACCESS_FACE_SERVICE_INSERT();
+            stuInsertOut.dwSize = (uint)Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_INSERT));
+            stuInsertOut.nMaxRetNum = 1;
             // There is room for exactly one fail code, matching nMaxRetNum = 1 and the single face
             // being inserted.
-            stuHongInsertOut.pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
-            Marshal.StructureToPtr(new NET_EM_FAILCODE(), stuHongInsertOut.pFailCode, true);
+            stuInsertOut.pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
+            Marshal.StructureToPtr(new NET_EM_FAILCODE(), stuInsertOut.pFailCode, true);
             
-            IntPtr stuHongInsertPtr = IntPtr.Zero;
-            stuHongInsertPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_INSERT)));
-            Marshal.StructureToPtr(stuInsert, stuHongInsertPtr, true);
+            IntPtr stuInsertPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_INSERT)));
+            Marshal.StructureToPtr(stuInsert, stuInsertPtr, true);
             
-            IntPtr stuHongInsertOutPtr = IntPtr.Zero;
             // Both the input and output blocks are copied into native memory and passed as
             // pointers; the output block is read back once the call returns so its fail code can
             // be checked.
-            stuHongInsertOutPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_INSERT)));
-            Marshal.StructureToPtr(stuHongInsertOut, stuHongInsertOutPtr, true);
+            IntPtr stuInsertOutPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_INSERT)));
+            Marshal.StructureToPtr(stuInsertOut, stuInsertOutPtr, true);
 
-            bool result = NETClient.OperateAccessFaceService(m_LoginID, EM_NET_ACCESS_CTL_FACE_SERVICE.INSERT, stuHongInsertPtr, stuHongInsertOutPtr, 5000);
-            var  stuOut = (NET_OUT_ACCESS_FACE_SERVICE_INSERT)Marshal.PtrToStructure(stuHongInsertOutPtr, typeof(NET_OUT_ACCESS_FACE_SERVICE_INSERT));
+            bool result = NETClient.OperateAccessFaceService(m_LoginID, EM_NET_ACCESS_CTL_FACE_SERVICE.INSERT, stuInsertPtr, stuInsertOutPtr, 5000);
+            var  stuOut = (NET_OUT_ACCESS_FACE_SERVICE_INSERT)Marshal.PtrToStructure(stuInsertOutPtr, typeof(NET_OUT_ACCESS_FACE_SERVICE_INSERT));
 
             if (false == result)
             {
                 // When the call fails, the fail code comes from the native buffer the SDK filled
                 // in. NOERROR there means the device gave no per-item code, so the SDK's last
                 // error is logged instead.
-                NET_EM_FAILCODE faileailcode = (NET_EM_FAILCODE)Marshal.PtrToStructure(stuOut.pFailCode, typeof(NET_EM_FAILCODE));
-                if (faileailcode.emCode == EM_FAILCODE.NOERROR)
+                NET_EM_FAILCODE failcode = (NET_EM_FAILCODE)Marshal.PtrToStructure(stuOut.pFailCode, typeof(NET_EM_FAILCODE));
+                if (failcode.emCode == EM_FAILCODE.NOERROR)
                 {
-                    Log.AddLog("GetFace|" + NETClient.GetLastError());
+                    Log.AddLog("AddFace|" + NETClient.GetLastError());
                 }
                 else
                 {
-                    Log.AddLog("GetFace|" + GetFailCodeMsg(faileailcode.emCode));
+                    Log.AddLog("AddFace|" + GetFailCodeMsg(failcode.emCode));
                 }
             }
 
             // Every block handed to the device above is released, whatever the answer.
             Marshal.FreeHGlobal(stuOpInsertFaceInfo.pFacePhoto[0]);
             Marshal.FreeHGlobal(stuInsert.pFaceInfo);
-            Marshal.FreeHGlobal(stuHongInsertOut.pFailCode);
-            Marshal.FreeHGlobal(stuHongInsertPtr);
-            Marshal.FreeHGlobal(stuHongInsertOutPtr);
+            Marshal.FreeHGlobal(stuInsertOut.pFailCode);
+            Marshal.FreeHGlobal(stuInsertPtr);
+            Marshal.FreeHGlobal(stuInsertOutPtr);
         }
 
 
@@ -421,36 +417,33 @@ namespace ServidorAccesoMelnonex
 
             stuRemove.szUserID[0] = new NET_IN_ACCESS_FACE_SERVICE_UserID { userID = szUserID };
 
-            NET_OUT_ACCESS_FACE_SERVICE_REMOVE stuRemoveOout = new NET_OUT_ACCESS_FACE_SERVICE_REMOVE();
-            stuRemoveOout.dwSize = (uint)Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_REMOVE));
-            stuRemoveOout.nMaxRetNum = 1;
-            stuRemoveOout.pFailCode = IntPtr.Zero;
-            stuRemoveOout.pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
-            Marshal.StructureToPtr(new NET_EM_FAILCODE(), stuRemoveOout.pFailCode, true);
-            IntPtr stuRemovePtr = IntPtr.Zero;
-            stuRemovePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_REMOVE)));
+            NET_OUT_ACCESS_FACE_SERVICE_REMOVE stuRemoveOut = new NET_OUT_ACCESS_FACE_SERVICE_REMOVE();
+            stuRemoveOut.dwSize = (uint)Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_REMOVE));
+            stuRemoveOut.nMaxRetNum = 1;
+            stuRemoveOut.pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
+            Marshal.StructureToPtr(new NET_EM_FAILCODE(), stuRemoveOut.pFailCode, true);
+            IntPtr stuRemovePtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_REMOVE)));
             Marshal.StructureToPtr(stuRemove, stuRemovePtr, true);
-            IntPtr stuRemoveOutPtr = IntPtr.Zero;
-            stuRemoveOutPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_REMOVE)));
-            Marshal.StructureToPtr(stuRemoveOout, stuRemoveOutPtr, true);
+            IntPtr stuRemoveOutPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_REMOVE)));
+            Marshal.StructureToPtr(stuRemoveOut, stuRemoveOutPtr, true);
 
             bool result = NETClient.OperateAccessFaceService(m_LoginID, EM_NET_ACCESS_CTL_FACE_SERVICE.REMOVE, stuRemovePtr, stuRemoveOutPtr, 5000);
             NET_OUT_ACCESS_FACE_SERVICE_REMOVE stuOut = (NET_OUT_ACCESS_FACE_SERVICE_REMOVE)Marshal.PtrToStructure(stuRemoveOutPtr, typeof(NET_OUT_ACCESS_FACE_SERVICE_REMOVE));
 
             if (false == result)
             {
-                NET_EM_FAILCODE faileailcode = (NET_EM_FAILCODE)Marshal.PtrToStructure(stuOut.pFailCode, typeof(NET_EM_FAILCODE));
-                if (faileailcode.emCode == EM_FAILCODE.NOERROR)
+                NET_EM_FAILCODE failcode = (NET_EM_FAILCODE)Marshal.PtrToStructure(stuOut.pFailCode, typeof(NET_EM_FAILCODE));
+                if (failcode.emCode == EM_FAILCODE.NOERROR)
                 {
                     Log.AddLog("DeleteFace|" + NETClient.GetLastError());
                 }
                 else
                 {
-                    Log.AddLog("DeleteFace|" + GetFailCodeMsg(faileailcode.emCode));
+                    Log.AddLog("DeleteFace|" + GetFailCodeMsg(failcode.emCode));
                 }
             }
 
-            Marshal.FreeHGlobal(stuRemoveOout.pFailCode);
+            Marshal.FreeHGlobal(stuRemoveOut.pFailCode);
             Marshal.FreeHGlobal(stuRemovePtr);
             Marshal.FreeHGlobal(stuRemoveOutPtr);
         }
@@ -495,14 +488,14 @@ namespace ServidorAccesoMelnonex
             NET_EM_FAILCODE[] failcode = new NET_EM_FAILCODE[1];
             if (!NETClient.InsertOperateAccessFingerprintService(m_LoginID, fingerprintinfo, out failcode, 3000))
             {
-                System.Text.StringBuilder failuredCode = new System.Text.StringBuilder("FP data sending failed. NetSDK error: ");
+                System.Text.StringBuilder failureMessage = new System.Text.StringBuilder("FP data sending failed. NetSDK error: ");
                 for (int i = 0; i < failcode.Length; i++)
                 {
-                    failuredCode.Append(" ");
-                    failuredCode.Append(failcode[i].emCode.ToString());
+                    failureMessage.Append(" ");
+                    failureMessage.Append(failcode[i].emCode.ToString());
                 }
 
-                Log.AddLog(failuredCode.ToString());
+                Log.AddLog(failureMessage.ToString());
             }
             else
             {
