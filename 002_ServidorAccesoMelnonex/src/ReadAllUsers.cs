@@ -32,7 +32,7 @@ namespace ServidorAccesoMelnonex
             m_LoginID = NETClient.LoginWithHighLevelSecurity(task.IP, port, task.UserName, task.Password, EM_LOGIN_SPAC_CAP_TYPE.TCP, IntPtr.Zero, ref stDevInfo);
             if (IntPtr.Zero == m_LoginID)
             {
-                Log.AddLog("ReadRecords/ConnectDevice:" + NETClient.GetLastError());
+                Log.AddLog("ReadAllUsers/ConnectDevice:" + NETClient.GetLastError());
                 Data.UpdateTask(task.TaskId, 2, -1 , NETClient.GetLastError());
                 return false;
             }
@@ -76,10 +76,9 @@ namespace ServidorAccesoMelnonex
             stuDoFindOut.nMaxNum = QueryNum;
             NET_ACCESS_USER_INFO[] stuInfo = new NET_ACCESS_USER_INFO[stuDoFindOut.nMaxNum];
 
-            IntPtr stuInfoPtr = IntPtr.Zero;        // initialize the pointer
             // Room for exactly QueryNum records; nMaxNum tells the device not to return more than
             // fits here.
-            stuInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO)) * stuDoFindOut.nMaxNum); // allocate memory
+            IntPtr stuInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO)) * stuDoFindOut.nMaxNum); // allocate memory
 
             // Each record's size fields are written into the block before the search starts;
             // without this the unmanaged memory would hold arbitrary bytes.
@@ -159,22 +158,21 @@ namespace ServidorAccesoMelnonex
                     SaveFp(userInfo.szUserID);
                 }
                 int userId = 0;
-                int numPuertasEmpleado = userInfo.nDoorNum;
                 // IDs that are not plain positive integers, such as "A12" or "0", are still
                 // processed for face and fingerprint files but never reach the database.
                 if (!(int.TryParse(userInfo.szUserID, out userId)))
                     userId = 0;
                 if (userId > 0)
                 {
-                    User User = new User
+                    User user = new User
                     {
                         UserID = userId,
                         UserType = (int)userInfo.emUserType,
                         Name = userInfo.szName,
                         UserStatus = (int)userInfo.nUserStatus,
                         UserTime = userInfo.nUserTime,
-                        Psw = (userInfo.szPsw),
-                        DoorNum = numPuertasEmpleado,
+                        Psw = userInfo.szPsw,
+                        DoorNum = userInfo.nDoorNum,
                         TimeSectionNum = userInfo.nTimeSectionNum,
                         SpecialDaysScheduleNum = userInfo.nSpecialDaysScheduleNum,
                         ValidBeginTime = userInfo.stuValidBeginTime.ToDateTime().ToLocalTime(),
@@ -191,19 +189,19 @@ namespace ServidorAccesoMelnonex
                         FP2 = userInfo.szUserID + "_2.dat",
                         FileFace = userInfo.szUserID + ".jpg"
                     };
-                    if (Data.ExistsUser(User.UserID))
+                    if (Data.ExistsUser(user.UserID))
                     {
-                        Data.UpdateUser(User);
+                        Data.UpdateUser(user);
                     }
                     else
                     {
-                        Data.InsertUser(User);
+                        Data.InsertUser(user);
                     }
                     // The employee row is only ever inserted, never updated, so later changes on
                     // the device do not reach an existing employee.
-                    if (!Data.ExistsEmpleado(User.UserID))
+                    if (!Data.ExistsEmpleado(user.UserID))
                     {
-                        Data.InsertEmpleado(User);
+                        Data.InsertEmpleado(user);
                     }
                 }
             }
@@ -228,9 +226,7 @@ namespace ServidorAccesoMelnonex
             pstOut.dwSize = (uint)Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_GET));
             pstOut.nMaxRetNum = 1;
 
-            pstOut.pFaceInfo = IntPtr.Zero;
             pstOut.pFaceInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_FACE_INFO)));
-            pstOut.pFailCode = IntPtr.Zero;
             pstOut.pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
             NET_ACCESS_FACE_INFO faceInfo = new NET_ACCESS_FACE_INFO();
             // The device can return up to five photos; each gets a 100 KB buffer (102400 bytes),
@@ -240,8 +236,7 @@ namespace ServidorAccesoMelnonex
             for (int i = 0; i < 5; i++)
             {
                 faceInfo.nInFacePhotoLen[i] = 102400;
-                IntPtr ptr = IntPtr.Zero;
-                ptr = Marshal.AllocHGlobal(102400);
+                IntPtr ptr = Marshal.AllocHGlobal(102400);
                 for (int j = 0; j < 102400; j++)
                 {
                     Marshal.WriteByte(ptr, j, 0);
@@ -253,11 +248,9 @@ namespace ServidorAccesoMelnonex
             NET_EM_FAILCODE failCode = new NET_EM_FAILCODE();
             Marshal.StructureToPtr(failCode, pstOut.pFailCode, true);
 
-            IntPtr pstInptr = IntPtr.Zero;
-            pstInptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_GET)));
+            IntPtr pstInptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_GET)));
             Marshal.StructureToPtr(pstIn, pstInptr, true);
-            IntPtr pstOutptr = IntPtr.Zero;
-            pstOutptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_GET)));
+            IntPtr pstOutptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_GET)));
             // The output struct is copied into unmanaged memory together with its buffer pointers,
             // so the device writes into the blocks allocated above.
             Marshal.StructureToPtr(pstOut, pstOutptr, true);

@@ -41,7 +41,7 @@ namespace ServidorAccesoMelnonex
             m_LoginID = NETClient.LoginWithHighLevelSecurity(task.IP, port, task.UserName, task.Password, EM_LOGIN_SPAC_CAP_TYPE.TCP, IntPtr.Zero, ref stDevInfo);
             if (IntPtr.Zero == m_LoginID)
             {
-                Log.AddLog("ReadRecords/ConnectDevice:" + NETClient.GetLastError());
+                Log.AddLog("ReadOneUser/ConnectDevice:" + NETClient.GetLastError());
                 Data.UpdateTask(task.TaskId, 2, -1, NETClient.GetLastError());
                 return false;
             }
@@ -85,36 +85,35 @@ namespace ServidorAccesoMelnonex
             // One unmanaged block of nMaxNum structs is allocated once and reused for every page.
             // Each DoFindUserInfo call overwrites it in place.
             NET_ACCESS_USER_INFO[] userInfos = new NET_ACCESS_USER_INFO[findOutput.nMaxNum];
-            IntPtr IntPtrUserInfos = IntPtr.Zero;
-            IntPtrUserInfos = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO)) * findOutput.nMaxNum);
+            IntPtr IntPtrUserInfos = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO)) * findOutput.nMaxNum);
 
             for (int i = 0; i < findOutput.nMaxNum; i++)
             {
-                IntPtr deviceAddr = IntPtrUserInfos + i * Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO));
+                IntPtr slotPtr = IntPtrUserInfos + i * Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO));
                 // Every element of userInfos is a NET_ACCESS_USER_INFO, so each slot is
                 // initialised with StructureToPtr and the byte-zeroing branch is not reached.
                 if (userInfos[i].GetType() == typeof(NET_ACCESS_USER_INFO))
                 {
-                    Marshal.StructureToPtr(userInfos[i], deviceAddr, true);
+                    Marshal.StructureToPtr(userInfos[i], slotPtr, true);
                 }
                 else
                 {
                     for (int j = 0; j < Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO)); j++)
                     {
-                        Marshal.WriteByte(deviceAddr, j, 0);
+                        Marshal.WriteByte(slotPtr, j, 0);
                     }
                 }
             }
 
             findOutput.pstuInfo = IntPtrUserInfos;
-            int nRetNum = 0;
+            int index = 0;
             // The loop ends when DoFindUserInfo returns false or, at the end of the search, returns
             // no user.
             while (true)
             {  // 从0开始，每次查询Count条记录 / From 0, every time query Count lines record
                 // The start index advances by the number of rows actually returned. For example,
                 // pages of 10, 10 and 3 give start numbers 0, 10 and 20.
-                findInput.nStartNo = nRetNum;
+                findInput.nStartNo = index;
                 if (!NETClient.DoFindUserInfo(m_FindUserID, ref findInput, ref findOutput, 100000) || findOutput.nRetNum <= 0)
                 {
                     break;
@@ -122,11 +121,10 @@ namespace ServidorAccesoMelnonex
 
                 if (findOutput.nRetNum > 0)
                 {
-                    nRetNum = nRetNum + findOutput.nRetNum;
+                    index += findOutput.nRetNum;
                     for (int i = 0; i < findOutput.nRetNum; ++i)
                     {
-                        object obj = Marshal.PtrToStructure(IntPtr.Add(findOutput.pstuInfo, Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO)) * i), typeof(NET_ACCESS_USER_INFO));
-                        NET_ACCESS_USER_INFO info = (NET_ACCESS_USER_INFO)obj;
+                        NET_ACCESS_USER_INFO info = (NET_ACCESS_USER_INFO)Marshal.PtrToStructure(IntPtr.Add(findOutput.pstuInfo, Marshal.SizeOf(typeof(NET_ACCESS_USER_INFO)) * i), typeof(NET_ACCESS_USER_INFO));
                         // The comparison is on strings, so "0042" does not match an IdIni of 42
                         // even though both parse to the same number.
                         if (info.szUserID.Trim() == task.IdIni.ToString()) userInfoList.Add(info);
@@ -145,20 +143,19 @@ namespace ServidorAccesoMelnonex
         public int AddUsersToDb()
         {
             int total = 0;
-            foreach (NET_ACCESS_USER_INFO x in userInfoList)
+            foreach (NET_ACCESS_USER_INFO userInfo in userInfoList)
             {
                 total += 1;
                 // Face and fingerprint files are fetched before the ID is parsed, so they are
                 // written to tmp/ even when the database row is skipped.
-                if (task.isFace) SaveFace(x.szUserID);
-                if (task.isFP) SaveFp(x.szUserID);
-                int UserCode;
-                int DoorNum = x.nDoorNum;
-                if (!int.TryParse(x.szUserID, out UserCode))
-                    UserCode = 0;
+                if (task.isFace) SaveFace(userInfo.szUserID);
+                if (task.isFP) SaveFp(userInfo.szUserID);
+                int userId;
+                if (!int.TryParse(userInfo.szUserID, out userId))
+                    userId = 0;
 
                 // Non-numeric IDs parse to 0 and are skipped here, as are zero and negative IDs.
-                if (UserCode > 0)
+                if (userId > 0)
                 {
 
                     // The file names follow the terminal's ID, as SaveFace and SaveFp write them. For
@@ -166,28 +163,28 @@ namespace ServidorAccesoMelnonex
                     // set whether or not those files exist.
                     User u = new User()
                     {
-                        UserID = UserCode,
-                        UserType = (int)x.emUserType,
-                        Name = x.szName,
-                        UserStatus = (int)x.nUserStatus,
-                        UserTime = x.nUserTime,
-                        Psw = x.szPsw,
-                        DoorNum = DoorNum,
-                        TimeSectionNum = x.nTimeSectionNum,
-                        SpecialDaysScheduleNum = x.nSpecialDaysScheduleNum,
-                        ValidBeginTime = x.stuValidBeginTime.ToDateTime().ToLocalTime(),
-                        ValidEndTime = x.stuValidEndTime.ToDateTime().ToLocalTime(),
-                        Authority = (int)x.emAuthority,
-                        Department = x.szDepartment,
-                        UserTimeSectionsNum = x.nUserTimeSectionsNum,
-                        StartTimeInPeriodOfValidity = x.stuStartTimeInPeriodOfValidity.ToDateTime().ToLocalTime(),
-                        AuthOverdueTime = (int)x.nAuthOverdueTime,
-                        HolidayGroupIndex = x.nHolidayGroupIndex,
-                        UpdateTime = x.stuUpdateTime.ToDateTime().ToLocalTime(),
-                        FP0 = x.szUserID + "_0.dat",
-                        FP1 = x.szUserID + "_1.dat",
-                        FP2 = x.szUserID + "_2.dat",
-                        FileFace = x.szUserID + ".jpg"
+                        UserID = userId,
+                        UserType = (int)userInfo.emUserType,
+                        Name = userInfo.szName,
+                        UserStatus = (int)userInfo.nUserStatus,
+                        UserTime = userInfo.nUserTime,
+                        Psw = userInfo.szPsw,
+                        DoorNum = userInfo.nDoorNum,
+                        TimeSectionNum = userInfo.nTimeSectionNum,
+                        SpecialDaysScheduleNum = userInfo.nSpecialDaysScheduleNum,
+                        ValidBeginTime = userInfo.stuValidBeginTime.ToDateTime().ToLocalTime(),
+                        ValidEndTime = userInfo.stuValidEndTime.ToDateTime().ToLocalTime(),
+                        Authority = (int)userInfo.emAuthority,
+                        Department = userInfo.szDepartment,
+                        UserTimeSectionsNum = userInfo.nUserTimeSectionsNum,
+                        StartTimeInPeriodOfValidity = userInfo.stuStartTimeInPeriodOfValidity.ToDateTime().ToLocalTime(),
+                        AuthOverdueTime = (int)userInfo.nAuthOverdueTime,
+                        HolidayGroupIndex = userInfo.nHolidayGroupIndex,
+                        UpdateTime = userInfo.stuUpdateTime.ToDateTime().ToLocalTime(),
+                        FP0 = userInfo.szUserID + "_0.dat",
+                        FP1 = userInfo.szUserID + "_1.dat",
+                        FP2 = userInfo.szUserID + "_2.dat",
+                        FileFace = userInfo.szUserID + ".jpg"
 
                     };
                     // Upsert keyed by UserID: an existing user row is overwritten with the
@@ -207,7 +204,6 @@ namespace ServidorAccesoMelnonex
         /// </summary>
         private void SaveFace(string szUserID)
         {
-            byte[] bt;
             NET_IN_ACCESS_FACE_SERVICE_GET inParam = new NET_IN_ACCESS_FACE_SERVICE_GET();
             inParam.dwSize = (uint)Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_GET));
             inParam.nUserNum = 1;
@@ -219,10 +215,8 @@ namespace ServidorAccesoMelnonex
             NET_OUT_ACCESS_FACE_SERVICE_GET outParam = new NET_OUT_ACCESS_FACE_SERVICE_GET();
             outParam.dwSize = (uint)Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_GET));
             outParam.nMaxRetNum = 1;
-            outParam.pFaceInfo = IntPtr.Zero;
             outParam.pFaceInfo = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_ACCESS_FACE_INFO)));
 
-            outParam.pFailCode = IntPtr.Zero;
             outParam.pFailCode = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_EM_FAILCODE)));
 
             NET_ACCESS_FACE_INFO outInfo = new NET_ACCESS_FACE_INFO();
@@ -234,8 +228,7 @@ namespace ServidorAccesoMelnonex
             for (int i = 0; i < 5; i++)
             {
                 outInfo.nInFacePhotoLen[i] = 102400;
-                IntPtr ptrBin = IntPtr.Zero;
-                ptrBin = Marshal.AllocHGlobal(102400);
+                IntPtr ptrBin = Marshal.AllocHGlobal(102400);
                 for (int x = 0; x < 102400; x++)
                 {
                     Marshal.WriteByte(ptrBin, x, 0);
@@ -252,12 +245,10 @@ namespace ServidorAccesoMelnonex
             NET_EM_FAILCODE failcode = new NET_EM_FAILCODE();
             Marshal.StructureToPtr(failcode, outParam.pFailCode, true);
 
-            IntPtr pInparam = IntPtr.Zero;
-            pInparam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_GET)));
+            IntPtr pInparam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_ACCESS_FACE_SERVICE_GET)));
             Marshal.StructureToPtr(inParam, pInparam, true);
 
-            IntPtr pOutParam = IntPtr.Zero;
-            pOutParam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_GET)));
+            IntPtr pOutParam = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_ACCESS_FACE_SERVICE_GET)));
             Marshal.StructureToPtr(outParam, pOutParam, true);
 
             bool bRet = NETClient.OperateAccessFaceService(m_LoginID, EM_NET_ACCESS_CTL_FACE_SERVICE.GET, pInparam, pOutParam, 5000);
@@ -284,9 +275,9 @@ namespace ServidorAccesoMelnonex
                 // Only photo 0 is saved. Any further photos returned are ignored.
                 if (outInfo.nFacePhoto > 0)
                 {
-                    bt = new byte[outInfo.nOutFacePhotoLen[0]];
-                    Marshal.Copy(outInfo.pFacePhoto[0], bt, 0, outInfo.nOutFacePhotoLen[0]);
-                    using (MemoryStream ms = new MemoryStream(bt))
+                    byte[] facePhotoBytes = new byte[outInfo.nOutFacePhotoLen[0]];
+                    Marshal.Copy(outInfo.pFacePhoto[0], facePhotoBytes, 0, outInfo.nOutFacePhotoLen[0]);
+                    using (MemoryStream ms = new MemoryStream(facePhotoBytes))
                     {
                         // Bytes that Image cannot decode are dropped silently, and no .jpg is
                         // written.
@@ -301,7 +292,7 @@ namespace ServidorAccesoMelnonex
                                 {
                                     File.Delete(path);
                                 }
-                                returnImg.Save("tmp/" + szUserID + ".jpg");
+                                returnImg.Save(path);
                             }
                         }
                         catch { }
