@@ -1,6 +1,5 @@
 using NetSDKCS;
 using System;
-using ServidorAccesoMelnonex;
 
 namespace ServidorAccesoMelnonex
 {
@@ -22,7 +21,7 @@ namespace ServidorAccesoMelnonex
             ushort nPort = (ushort)task.Port;
             Log.AddLog(task.IP + " " + task.UserName);
 
-            NET_DEVICEINFO_Ex ex = new NET_DEVICEINFO_Ex();
+            NET_DEVICEINFO_Ex deviceInfo = new NET_DEVICEINFO_Ex();
             // Credentials travel over TCP; on failure the SDK returns a zero handle instead of
             // throwing.
             m_LoginID = NETClient.LoginWithHighLevelSecurity(
@@ -32,12 +31,12 @@ namespace ServidorAccesoMelnonex
                 task.Password,
                 EM_LOGIN_SPAC_CAP_TYPE.TCP,
                 IntPtr.Zero,
-                ref ex
+                ref deviceInfo
             );
 
             if (IntPtr.Zero == m_LoginID)
             {
-                Log.AddLog("ReadRecords/ConnectDevice:" + NETClient.GetLastError());
+                Log.AddLog("DeleteUsers/ConnectDevice:" + NETClient.GetLastError());
                 // Status 2 with -1 marks the task as failed in the database, carrying the SDK's
                 // last error text.
                 Data.UpdateTask(task.TaskId, 2, -1, NETClient.GetLastError());
@@ -50,13 +49,13 @@ namespace ServidorAccesoMelnonex
 
         public bool DeleteUser(string szUserID)
         {
-            // One fail-code slot per user ID sent; the array must stay as long as str.
+            // One fail-code slot per user ID sent; the array must stay as long as userIDs.
             NET_EM_FAILCODE[] failcode = new NET_EM_FAILCODE[1];
-            string[] str = { szUserID };
+            string[] userIDs = { szUserID };
 
             // 3000 is the timeout passed to the SDK. On failure every returned code is logged, one
             // line each.
-            if (!NETClient.RemoveOperateAccessUserService(m_LoginID, str, out failcode, 3000))
+            if (!NETClient.RemoveOperateAccessUserService(m_LoginID, userIDs, out failcode, 3000))
             {
                 for (int i = 0; i < failcode.Length; i++)
                 {

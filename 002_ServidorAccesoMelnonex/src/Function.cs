@@ -340,7 +340,6 @@ namespace ServidorAccesoMelnonex
             {
                 fs.Write(picBuffer, 0, picBuffer.Length);
                 fs.Flush();
-                fs.Dispose();
             }
             // The path written, with this system's separator, so that readers outside System.IO
             // (Image.FromFile) find it too.

@@ -23,7 +23,7 @@ namespace ServidorAccesoMelnonex
             if (File.Exists(filename) == false)
             {
                 // The created file is closed at once so the StreamWriter below can open it.
-                using (File.Create(filename)) ;
+                File.Create(filename).Dispose();
             }
 
             using (StreamWriter sw = new StreamWriter(filename, append: true)) {

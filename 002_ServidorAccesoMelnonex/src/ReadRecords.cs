@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using NetSDKCS;
 using System.Runtime.InteropServices;
-using ServidorAccesoMelnonex;
 
 namespace ServidorAccesoMelnonex
 {
@@ -157,12 +156,12 @@ namespace ServidorAccesoMelnonex
                     Serial = ""
                 };
 
-                int cardNo;
+                int userId;
                 // Only records whose szUserID parses as an int are stored, with the device time
                 // converted to local time. The defaults set above are replaced on this path.
-                if (int.TryParse(record.szUserID, out cardNo))
+                if (int.TryParse(record.szUserID, out userId))
                 {
-                    dc.UserID = cardNo;
+                    dc.UserID = userId;
                     dc.AttDate = record.stuTime.ToDateTime().ToLocalTime();
                     dc.Door = record.nDoor;
                     dc.VerifyMethod = (int)record.emMethod;

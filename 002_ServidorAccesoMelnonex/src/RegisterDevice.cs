@@ -1,10 +1,6 @@
-using FirebirdSql.Data.FirebirdClient;
 using System;
-using System.Threading.Tasks;
-using System.Security.Cryptography;
 using System.Runtime.InteropServices;
 using NetSDKCS;
-using System.Net.NetworkInformation;
 
 namespace ServidorAccesoMelnonex
 {
@@ -111,8 +107,8 @@ namespace ServidorAccesoMelnonex
 
         void GetVersionInfo()
         {
-            NET_DEV_VERSION_INFO info = new NET_DEV_VERSION_INFO();
-            object obj = info;
+            NET_DEV_VERSION_INFO versionInfo = new NET_DEV_VERSION_INFO();
+            object obj = versionInfo;
 
             // The timeouts are in milliseconds: 10 seconds for the version query and 5 seconds for
             // the other queries.
@@ -122,10 +118,10 @@ namespace ServidorAccesoMelnonex
                 return;
             }
 
-            info = (NET_DEV_VERSION_INFO)obj;
+            versionInfo = (NET_DEV_VERSION_INFO)obj;
             // The serial number read here becomes the key that Register uses to decide between
             // updating an existing terminal record and inserting a new one.
-            task.Serial = info.szDevSerialNo;
+            task.Serial = versionInfo.szDevSerialNo;
             version = task.Serial;
             // Each element gets its own dwSize before it is boxed into objAddr. Boxing copies the
             // struct, so a size set after the copy would never reach the native call.
@@ -154,17 +150,14 @@ namespace ServidorAccesoMelnonex
                 inBufAddrInfo[i] = (NET_DEV_NETINTERFACE_INFO)objAddr[i];
             }
 
-            IntPtr ptrAddrinfoIn = IntPtr.Zero;
-            IntPtr ptrAddrinfoOut = IntPtr.Zero;
-
             NET_IN_SYSTEM_INFO inAdd = new NET_IN_SYSTEM_INFO();
             inAdd.dwSize = (uint)Marshal.SizeOf(typeof(NET_IN_SYSTEM_INFO));
-            ptrAddrinfoIn = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_SYSTEM_INFO)));
+            IntPtr ptrAddrinfoIn = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_IN_SYSTEM_INFO)));
             Marshal.StructureToPtr(inAdd, ptrAddrinfoIn, true);
 
             NET_OUT_SYSTEM_INFO outAdd = new NET_OUT_SYSTEM_INFO();
             outAdd.dwSize = (uint)Marshal.SizeOf(typeof(NET_OUT_SYSTEM_INFO));
-            ptrAddrinfoOut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_SYSTEM_INFO)));
+            IntPtr ptrAddrinfoOut = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NET_OUT_SYSTEM_INFO)));
             Marshal.StructureToPtr(outAdd, ptrAddrinfoOut, true);
 
             Marshal.FreeHGlobal(ptrAddrinfoIn);
