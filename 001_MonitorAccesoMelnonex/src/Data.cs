@@ -4,8 +4,6 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using FirebirdSql.Data.FirebirdClient;
-using IniParser;
-using IniParser.Model;
 using System.Text;
 using ServidorAccesoMelnonex;
 
@@ -787,10 +785,9 @@ namespace MonitorAccesoMelnonex
                 comandoSql.CommandType = CommandType.Text;
                 comandoSql.Parameters.AddWithValue("@ClaveEmpleado", u.UserID);
                 comandoSql.Parameters.AddWithValue("@Nombre", u.Name);
-                DateTime now = DateTime.Now;
                 // The hire date is one year before the current local time. AddYears maps a 29
                 // February to 28 February.
-                comandoSql.Parameters.AddWithValue("@FechaDeContratacion", now.AddYears(-1));
+                comandoSql.Parameters.AddWithValue("@FechaDeContratacion", DateTime.Now.AddYears(-1));
                 using (comandoSql.Connection = new FbConnection(sqlConnectionString))
                 {
                     comandoSql.Connection.Open();
@@ -813,7 +810,7 @@ namespace MonitorAccesoMelnonex
         /// </summary>
         public static List<User> GetAllUsers(int TaskID)
         {
-            List<User> l = new List<User>();
+            List<User> usuarios_list = new List<User>();
             string sql = "Select * From UserTasks UTK Left Outer Join UsuariosTerminal UT ON (UTK.ID = UT.ID) Where UTK.TaskID= @TaskID Order By UTK.ID;";
 
             string sqlConnectionString = Db.StringConnection();
@@ -841,7 +838,7 @@ namespace MonitorAccesoMelnonex
                             }
                             // The user is added to the list before its photo is written, so a
                             // failure to save the photo does not remove the user.
-                            l.Add(new User
+                            usuarios_list.Add(new User
                             {
                                 UserID = datosSql.GetInt32(datosSql.GetOrdinal("ID")),
                                 UltimaActualizacion = datosSql.GetDateTime(datosSql.GetOrdinal("UltimaActualizacion")),
@@ -898,7 +895,7 @@ namespace MonitorAccesoMelnonex
                 Log.AddLog("GetAllUsers:\t" + Ex.Message);
             }
 
-            return l;
+            return usuarios_list;
         }
         /// <summary>
         /// Returns the name of the user with this ID, or an empty string when the user is not found
@@ -935,7 +932,7 @@ namespace MonitorAccesoMelnonex
             }
             catch (Exception Ex)
             {
-                Log.AddLog("GetStation:\t" + Ex.Message);
+                Log.AddLog("GetUser:\t" + Ex.Message);
             }
 
             return Name;
@@ -943,7 +940,7 @@ namespace MonitorAccesoMelnonex
 
         public static List<string> GetAllDevices()
         {
-            List<string> l = new List<string>();
+            List<string> devices = new List<string>();
             string sql = "Select * From Terminales Order By Estacion;";
 
             string sqlConnectionString = Db.StringConnection();
@@ -960,7 +957,7 @@ namespace MonitorAccesoMelnonex
                     {
                         while (datosSql.Read())
                         {
-                            l.Add(datosSql.GetString(datosSql.GetOrdinal("Estacion")) +
+                            devices.Add(datosSql.GetString(datosSql.GetOrdinal("Estacion")) +
                                 " | " + datosSql.GetString(datosSql.GetOrdinal("Descripcion")) +
                                 " en " + datosSql.GetString(datosSql.GetOrdinal("IP")) + 
                                 " Serial: " + datosSql.GetString(datosSql.GetOrdinal("Serial")));
@@ -971,10 +968,10 @@ namespace MonitorAccesoMelnonex
             }
             catch (Exception Ex)
             {
-                Log.AddLog("GetAllUsers:\t" + Ex.Message);
+                Log.AddLog("GetAllDevices:\t" + Ex.Message);
             }
 
-            return l;
+            return devices;
         }
         /// <summary>
         /// Adds a photo row for a user and terminal, numbered by the NumFoto generator. Returns

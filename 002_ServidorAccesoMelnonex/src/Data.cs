@@ -6,7 +6,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Threading.Tasks;
 
 namespace ServidorAccesoMelnonex
 {
@@ -37,7 +36,7 @@ namespace ServidorAccesoMelnonex
             }
             catch (Exception e)
             {
-                Log.AddLog("ExistsSerial:\t" + e.Message);
+                Log.AddLog("TypeBiometric:\t" + e.Message);
                 // On a database error the terminal is assumed to support the feature.
                 return true;
             }
@@ -142,11 +141,11 @@ namespace ServidorAccesoMelnonex
         public static bool UpdateTask(int TaskId, int Status, int Result, String ResultMessage)
         {
 
-            string InsertSQL = "Update Tasks Set Status = @Status, Result = @Result, ResultDate = current_timestamp, ResultMessage = @ResultMessage Where TaskId = @TaskId;";
+            string UpdateSQL = "Update Tasks Set Status = @Status, Result = @Result, ResultDate = current_timestamp, ResultMessage = @ResultMessage Where TaskId = @TaskId;";
             string ConnectionString = Db.StringConnection();
             try
             {
-                FbCommand cmd = new FbCommand(InsertSQL);
+                FbCommand cmd = new FbCommand(UpdateSQL);
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.AddWithValue("@Status", Status);
                 cmd.Parameters.AddWithValue("@Result", Result);
@@ -338,7 +337,7 @@ namespace ServidorAccesoMelnonex
         public static bool UpdateDevice(Task t, String Info)
         {
 
-            string InsertSQL = @"Update Terminales Set
+            string UpdateSQL = @"Update Terminales Set
                     Modelo = @Modelo,
                     IP = @IP,
                     Port = @Port,
@@ -349,7 +348,7 @@ namespace ServidorAccesoMelnonex
             string ConnectionString = Db.StringConnection();
             try
             {
-                FbCommand cmd = new FbCommand(InsertSQL);
+                FbCommand cmd = new FbCommand(UpdateSQL);
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.AddWithValue("@Modelo", "");
 
@@ -638,7 +637,7 @@ namespace ServidorAccesoMelnonex
             bool HayFP2 = File.Exists("tmp/" + u.FP2);
 
 
-            string InsertSQL = @"Update UsuariosTerminal Set
+            string UpdateSQL = @"Update UsuariosTerminal Set
                     UltimaActualizacion = @UltimaActualizacion,
                     Name = @Name,
                     UserType = @UserType,
@@ -660,28 +659,28 @@ namespace ServidorAccesoMelnonex
 
             if (HayFP0)
             {
-                InsertSQL += ",FP0 = @FP0";
+                UpdateSQL += ",FP0 = @FP0";
             }
             if (HayFP1)
             {
-                InsertSQL += ",FP1 = @FP1";
+                UpdateSQL += ",FP1 = @FP1";
             }
             if (HayFP2)
             {
-                InsertSQL += ",FP2 = @FP2";
+                UpdateSQL += ",FP2 = @FP2";
             }
             if (HayFace)
             {
-                InsertSQL += ", Face = @Face";
+                UpdateSQL += ", Face = @Face";
             }
             // An ID with no row updates nothing and still returns true.
-            InsertSQL += " Where ID = @UserID;";
+            UpdateSQL += " Where ID = @UserID;";
 
 
             string ConnectionString = Db.StringConnection();
             try
             {
-                FbCommand cmd = new FbCommand(InsertSQL);
+                FbCommand cmd = new FbCommand(UpdateSQL);
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.AddWithValue("@UserID", u.UserID);
                 cmd.Parameters.AddWithValue("@UltimaActualizacion", DateTime.Now);
@@ -827,8 +826,7 @@ namespace ServidorAccesoMelnonex
                 cmd.CommandType = CommandType.Text;
                 cmd.Parameters.AddWithValue("@ClaveEmpleado", u.UserID);
                 cmd.Parameters.AddWithValue("@Nombre", u.Name);
-                DateTime Fecha = DateTime.Now;
-                cmd.Parameters.AddWithValue("@FechaDeContratacion", Fecha.AddYears(-1));
+                cmd.Parameters.AddWithValue("@FechaDeContratacion", DateTime.Now.AddYears(-1));
 
                 using (cmd.Connection = new FbConnection(ConnectionString))
                 {
